@@ -59,7 +59,7 @@ static char *to_utf8(const wchar16 *s)
     return (char *)b.data;
 }
 
-static int write_file(const wchar16 *fileName, const Buffer *b)
+static int write_file(void *fileName, const Buffer *b)
 {
     char *name = to_utf8(fileName);
     FILE *f = fopen(name, "wb");
@@ -87,7 +87,7 @@ static int next_line(const char **text, const char **line)
     return (int)(end - s);
 }
 
-/* Puts s with each character of specials escaped: PDF strings by a backslash, XML by its entity. */
+/* Puts n characters of s, escaped for a PDF string (by a backslash) or for XML (by an entity). */
 static void put_escaped(Buffer *b, const char *s, int n, int xml)
 {
     for (; n > 0; s++, n--) {
@@ -266,43 +266,44 @@ int WKPDFCloseContext(void *context)
     return 0;
 }
 
-/* Makes the page's PDF or XAML package and writes it to the file, or else to the stream. */
-static int save(void (*make)(Buffer *, const char *), void *context, const wchar16 *fileName, void *stream)
+/* Makes the page's PDF or XAML package and hands it to write, with its target. */
+static int save(void (*make)(Buffer *, const char *), void *context, int (*write)(void *, const Buffer *), void *target)
 {
     Buffer b = { 0 };
     make(&b, context);
-    int result = fileName != NULL ? write_file(fileName, &b) : write_stream(stream, &b);
+    int result = write(target, &b);
     free(b.data);
     return result;
+}
+
+/* IPDFCreactiveX::LoadPDF(bytes, count), slot 5 of its vtable (after SetLicenseKey and Save). */
+static int write_control(void *pdfControl, const Buffer *b)
+{
+    typedef int (*LoadPDFMethod)(void *self, const unsigned char *data, int count);
+    return ((LoadPDFMethod)(*(void ***)pdfControl)[5])(pdfControl, b->data, (int)b->len) != 0;
 }
 
 int WKPDFSaveToFile(const wchar16 *fileName, void *context)
 {
-    return save(make_pdf, context, fileName, NULL);
+    return save(make_pdf, context, write_file, (void *)fileName);
 }
 
 int WKPDFSaveToXAMLFile(const wchar16 *fileName, void *context)
 {
-    return save(make_xaml_zip, context, fileName, NULL);
+    return save(make_xaml_zip, context, write_file, (void *)fileName);
 }
 
 int WKPDFSaveToStream(void *stream, void *context)
 {
-    return save(make_pdf, context, NULL, stream);
+    return save(make_pdf, context, write_stream, stream);
 }
 
 int WKPDFSaveToXAMLStream(void *stream, void *context)
 {
-    return save(make_xaml_zip, context, NULL, stream);
+    return save(make_xaml_zip, context, write_stream, stream);
 }
 
-/* IPDFCreactiveX::LoadPDF(bytes, count), slot 5 of its vtable (after SetLicenseKey and Save). */
 int WKPDFSaveToPDFCreactiveX(void *pdfControl, void *context)
 {
-    typedef int (*LoadPDFMethod)(void *self, const unsigned char *data, int count);
-    Buffer b = { 0 };
-    make_pdf(&b, context);
-    int result = ((LoadPDFMethod)(*(void ***)pdfControl)[5])(pdfControl, b.data, (int)b.len) != 0;
-    free(b.data);
-    return result;
+    return save(make_pdf, context, write_control, pdfControl);
 }
