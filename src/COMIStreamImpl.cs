@@ -80,18 +80,18 @@ namespace WebKitPDFTester.Net.Worker
 
         public void Seek(long dlibMove, int dwOrigin, IntPtr plibNewPosition)
         {
-            SeekOrigin _dwOrigin = SeekOrigin.Current;
+            SeekOrigin origin = SeekOrigin.Current;
             //STREAM_SEEK_SET 0x0     The file pointer is set to libMove bytes from the beginning of the file.
             //STREAM_SEEK_CUR      1
             //STREAM_SEEK_END 0x2     The file pointer is set to libMove bytes from the end of the file. Set libMove to a negative value to position the pointer back from the end of the file.
             if (dwOrigin == 0x0)
-                _dwOrigin = SeekOrigin.Begin;
+                origin = SeekOrigin.Begin;
             else
                 if (dwOrigin == 0x2)
-                    _dwOrigin = SeekOrigin.End;
+                    origin = SeekOrigin.End;
             try
             {
-                long pos = strm.Seek(dlibMove, _dwOrigin);
+                long pos = strm.Seek(dlibMove, origin);
                 Marshal.WriteInt32(plibNewPosition, (int)pos);
             }
             catch
