@@ -53,7 +53,7 @@ namespace WebKitPDFTester.Net.Worker
             }
 
             // Terminate thread on UI thread
-            int result = WebKitPDF.WKPDFTerminate();
+            WebKitPDF.WKPDFTerminate();
         }
 
         private static void SaveToFile(string url, string file)
